@@ -167,10 +167,8 @@ namespace HFPMerger
                 if (!matchDictionary.ContainsKey(b.name))
                 {
                     AddNewBorder(b, oldFile);
-                    // The log says "adding to" the staging file, but AddNewBorder writes into the
-                    // installed file passed as oldFile.
-                    Program.Log("[MERGE]: " + b.name + " not found in " + oldFile.FullName + ", adding to " + newFile.FullName);
-                    Console.WriteLine(b.name + " not found in " + oldFile.FullName + ", adding to " + newFile.FullName);
+                    Program.Log("[MERGE]: " + b.name + " not found in " + oldFile.FullName + ", adding to " + oldFile.FullName);
+                    Console.WriteLine(b.name + " not found in " + oldFile.FullName + ", adding to " + oldFile.FullName);
                 }
             }
         }
@@ -187,10 +185,9 @@ namespace HFPMerger
             {
                 borderDoc = new XPathDocument(reader);
             }
-            // This selects the children of each border element, not the border elements
-            // themselves. The loop therefore runs once per child node, and enabled, name,
-            // horizontal and vertical are looked for beneath that child.
-            var bordernav = borderDoc.CreateNavigator().Select("/borders/border/*");
+            // This selects the border elements, so the loop runs once per border, and enabled,
+            // name, horizontal and vertical are looked for beneath it.
+            var bordernav = borderDoc.CreateNavigator().Select("/borders/border");
             var borderList = new List<BorderItem>();
 
             // Before the first MoveNext, Current is still the document root, so GetAttribute
@@ -235,7 +232,7 @@ namespace HFPMerger
                 b.Add(bordernav.Current.GetAttribute("rotation", ""));
 
                 BorderItem.Horizontal Horiz = AddHori(Hpath, Hwidth, Hheight, b);
-                // Two steps up, from alpha to horizontal and then to the border child, so that
+                // Two steps up, from alpha to horizontal and then to the border, so that
                 // vertical can be looked up next.
                 bordernav.Current.MoveToParent();
                 bordernav.Current.MoveToParent();
@@ -263,8 +260,8 @@ namespace HFPMerger
                 border = AddBorderItem(enabled, name, Horiz, Vert); //create the new border item
                 borderList.Add(border); //add it to the borderList
 
-                // Only two steps up from vertical's alpha, so the cursor ends on vertical and not
-                // on the selected node. The next MoveNext still moves the iterator on.
+                // Two steps up from vertical's alpha, so the cursor ends on the selected border
+                // and the next MoveNext moves the iterator on.
                 bordernav.Current.MoveToParent();
                 bordernav.Current.MoveToParent();
             }

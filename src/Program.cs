@@ -5,6 +5,7 @@ using System.IO;
 using System.Management;
 using System.Xml.XPath;
 using System.Threading;
+using System.Text.RegularExpressions;
 
 namespace HFPMerger
 {
@@ -40,10 +41,9 @@ namespace HFPMerger
                     if (File.Exists(@"C:\IXVONO\Hot Folder\Res\fw_settings.xml"))
                     {
                         fw.MergeFw_settings();
-                        // File.Copy without overwrite throws when the target exists, which it does
-                        // in this branch. The catch in Main then logs it and skips the border
-                        // merge entirely.
-                        File.Copy(@"C:\IXVONO\HFPStaging\Res\fw_settings.xml", @"C:\IXVONO\Hot Folder\Res\fw_settings.xml");
+                        // The merged installed file is copied back over the staging one, so the
+                        // merge is not wiped by the staged values.
+                        File.Copy(@"C:\IXVONO\Hot Folder\Res\fw_settings.xml", @"C:\IXVONO\HFPStaging\Res\fw_settings.xml", true);
                     }
                     //just copy over the staging fw_settings since it doesn't exist in the Hot Folder
                     else File.Copy(@"C:\IXVONO\HFPStaging\Res\fw_settings.xml", @"C:\IXVONO\Hot Folder\Res\fw_settings.xml");                 
@@ -82,14 +82,14 @@ namespace HFPMerger
 
                         //this gets the years directory path from the file that 
                         //the GetFiles function returns
-                        var paths = file.FullName.ToLower().Split(new string[] {"borders"}, StringSplitOptions.RemoveEmptyEntries);
+                        var paths = Regex.Split(file.FullName, "borders", RegexOptions.IgnoreCase);
                         var newPath = newDir + paths[1] + "borders.xml";
                         var f = new FileInfo(newPath);
 
                         borderMerge.MergeBorderFile(f, file);
-                        // Copying onto the installed file without overwrite throws when it exists,
-                        // so this step depends on that file being absent.
-                        File.Copy(newPath, file.FullName);
+                        // The merged installed file is copied back over the staging one, so the
+                        // copy of all staging files below carries the merge back.
+                        File.Copy(file.FullName, newPath, true);
                         newPath = "";
                      }
                     bordersMerged = true;
@@ -103,10 +103,9 @@ namespace HFPMerger
                     for (int i = 0; i < files.Length; i++)
                     {
                         FileInfo file = files[i];
-                        // Splitting on "hfpstaging\borders" keeps the relative path below the
-                        // staging root, but in lower case, so the copied files get lower-case
-                        // names under oldDir.
-                        var paths = file.FullName.ToLower().Split(new string[] { @"hfpstaging\borders" }, StringSplitOptions.RemoveEmptyEntries);
+                        // Splitting on "hfpstaging\borders", in any case, keeps the relative path
+                        // below the staging root as it is, so the copied files keep their names.
+                        var paths = Regex.Split(file.FullName, @"hfpstaging\\borders", RegexOptions.IgnoreCase);
                         var newPath = oldDir  + paths[1];
                         var f = new FileInfo(newPath);
                         // Target subfolders are created first, because CopyTo does not create
