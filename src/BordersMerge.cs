@@ -114,20 +114,17 @@ namespace HFPMerger
 
         public BorderItem AddBorderItem(String enabled, String name, BorderItem.Horizontal Horizontal, BorderItem.Vertical Vertical)
         {
-            BorderItem b = new BorderItem {enabled = enabled, name = name, Horiz = Horizontal, Vert = Vertical};
-            return b;
+            return new BorderItem {enabled = enabled, name = name, Horiz = Horizontal, Vert = Vertical};
         }
 
         public BorderItem.Horizontal AddHori(String path, String width, String height, List<String> alpha)
         {
-            BorderItem.Horizontal h = new BorderItem.Horizontal {path = path, width = width, height = height, alpha = alpha};
-            return h;
+            return new BorderItem.Horizontal {path = path, width = width, height = height, alpha = alpha};
         }
 
         public BorderItem.Vertical AddVert(String path, String width, String height, List<String> alpha)
         {
-            BorderItem.Vertical v = new BorderItem.Vertical {path = path, width = width, height = height, alpha = alpha};
-            return v;
+            return new BorderItem.Vertical {path = path, width = width, height = height, alpha = alpha};
         }
 
      /// <summary>

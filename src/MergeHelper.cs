@@ -30,8 +30,7 @@ namespace HFPMerger
                 return String.Format("Successfully created new element: {0}", element);
             }
 
-            String result = SetXmlValue(file, String.Format("/{0}/{1}", parentNode, element), value);
-            return result;
+            return SetXmlValue(file, String.Format("/{0}/{1}", parentNode, element), value);
         }
 
      /// <summary>

@@ -90,7 +90,6 @@ namespace HFPMerger
                         // The merged installed file is copied back over the staging one, so the
                         // copy of all staging files below carries the merge back.
                         File.Copy(file.FullName, newPath, true);
-                        newPath = "";
                      }
                     bordersMerged = true;
                 }
@@ -133,13 +132,12 @@ namespace HFPMerger
         {
             try
             {
-                String dir = Log_Path;
-                if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
+                if (!Directory.Exists(Log_Path)) Directory.CreateDirectory(Log_Path);
                 // One log file per day, named month_day_year with no zero padding, for example
                 // 3_7_2024_Merge.txt.
                 var date = DateTime.Now.Month + "_" + DateTime.Now.Day + "_" + DateTime.Now.Year + "_Merge.txt";
 
-                var writeLog = new StreamWriter(dir + date, true);
+                var writeLog = new StreamWriter(Log_Path + date, true);
                 writeLog.WriteLine(DateTime.Now + " :MERGE: " + log);
                 writeLog.Close();
                 writeLog.Dispose();
