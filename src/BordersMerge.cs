@@ -194,7 +194,7 @@ namespace HFPMerger
             while (bordernav.MoveNext())
             {
                 BorderItem border;
-                var b = new List<String>();                    
+                var alpha = new List<String>();                    
 
                 // MoveToChild returns false when there is no child of that name. The cursor then
                 // stays put, the value of the current node is read, and the following MoveToParent
@@ -222,13 +222,13 @@ namespace HFPMerger
                 // The alpha list always holds five entries in the order x, y, width, height,
                 // rotation. A missing attribute gives an empty string. AddNewBorder indexes 0 to 4
                 // on this order.
-                b.Add(bordernav.Current.GetAttribute("x", ""));
-                b.Add(bordernav.Current.GetAttribute("y", ""));
-                b.Add(bordernav.Current.GetAttribute("width", ""));
-                b.Add(bordernav.Current.GetAttribute("height", ""));
-                b.Add(bordernav.Current.GetAttribute("rotation", ""));
+                alpha.Add(bordernav.Current.GetAttribute("x", ""));
+                alpha.Add(bordernav.Current.GetAttribute("y", ""));
+                alpha.Add(bordernav.Current.GetAttribute("width", ""));
+                alpha.Add(bordernav.Current.GetAttribute("height", ""));
+                alpha.Add(bordernav.Current.GetAttribute("rotation", ""));
 
-                BorderItem.Horizontal Horiz = AddHori(Hpath, Hwidth, Hheight, b);
+                BorderItem.Horizontal Horiz = AddHori(Hpath, Hwidth, Hheight, alpha);
                 // Two steps up, from alpha to horizontal and then to the border, so that
                 // vertical can be looked up next.
                 bordernav.Current.MoveToParent();
@@ -245,14 +245,14 @@ namespace HFPMerger
                 bordernav.Current.MoveToNext();
 
                 // A new list is made so the vertical alpha does not share the horizontal one.
-                b = new List<String>();
-                b.Add(bordernav.Current.GetAttribute("x", ""));
-                b.Add(bordernav.Current.GetAttribute("y", ""));
-                b.Add(bordernav.Current.GetAttribute("width", ""));
-                b.Add(bordernav.Current.GetAttribute("height", ""));
-                b.Add(bordernav.Current.GetAttribute("rotation", ""));
+                alpha = new List<String>();
+                alpha.Add(bordernav.Current.GetAttribute("x", ""));
+                alpha.Add(bordernav.Current.GetAttribute("y", ""));
+                alpha.Add(bordernav.Current.GetAttribute("width", ""));
+                alpha.Add(bordernav.Current.GetAttribute("height", ""));
+                alpha.Add(bordernav.Current.GetAttribute("rotation", ""));
 
-                BorderItem.Vertical Vert = AddVert(Vpath, Vwidth, Vheight, b);
+                BorderItem.Vertical Vert = AddVert(Vpath, Vwidth, Vheight, alpha);
                
                 border = AddBorderItem(enabled, name, Horiz, Vert); //create the new border item
                 borderList.Add(border); //add it to the borderList
@@ -284,7 +284,7 @@ namespace HFPMerger
             doc.Load(borderXml.FullName);
 
             //find the node called borders. Our new border item is going to be inserted into this node
-            XmlNode border = doc.SelectSingleNode("borders");
+            XmlNode bordersNode = doc.SelectSingleNode("borders");
 
             //begin the process of creating our new border structure
             var elementBorder = doc.CreateElement("border");
@@ -362,7 +362,7 @@ namespace HFPMerger
             XmlNodeList nodeList = doc.SelectNodes("borders/border");
 
             //insert our new border element after the last node in the nodeList
-            border.InsertAfter(elementBorder, nodeList[nodeList.Count - 1]);
+            bordersNode.InsertAfter(elementBorder, nodeList[nodeList.Count - 1]);
 
             //save the document
             doc.Save(borderXml.FullName);
