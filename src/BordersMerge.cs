@@ -147,13 +147,12 @@ namespace HFPMerger
             Console.WriteLine("Borders information retrieved from " + newFile.FullName);
 
             // Borders are matched by name only, and entries whose name already exists are left
-            // untouched. A name repeated in the installed file makes Dictionary.Add throw, which
-            // ends the merge for this file.
+            // untouched. A name repeated in the installed file is matched once.
             var matchDictionary = new Dictionary<String, BorderItem>();
 
             foreach (BorderItem b in OldBorderList)
             {
-                matchDictionary.Add(b.name, b);
+                matchDictionary[b.name] = b;
                 Console.WriteLine(b.name + " found in " + oldFile.FullName);
             }
 
@@ -197,15 +196,21 @@ namespace HFPMerger
                 var alpha = new List<String>();                    
 
                 // MoveToChild returns false when there is no child of that name. The cursor then
-                // stays put, the value of the current node is read, and the following MoveToParent
-                // climbs one level too high.
-                bordernav.Current.MoveToChild("enabled", "");
-                var enabled = bordernav.Current.Value;
-                bordernav.Current.MoveToParent();
+                // stays put, so the value is read and the cursor moved back up only when it moved;
+                // a missing enabled or name is read as empty.
+                var enabled = "";
+                if (bordernav.Current.MoveToChild("enabled", ""))
+                {
+                    enabled = bordernav.Current.Value;
+                    bordernav.Current.MoveToParent();
+                }
 
-                bordernav.Current.MoveToChild("name", "");
-                var name = bordernav.Current.Value;
-                bordernav.Current.MoveToParent();              
+                var name = "";
+                if (bordernav.Current.MoveToChild("name", ""))
+                {
+                    name = bordernav.Current.Value;
+                    bordernav.Current.MoveToParent();
+                }
 
                 bordernav.Current.MoveToChild("horizontal", "");
 

@@ -96,10 +96,11 @@ namespace HFPMerger.Tests
         [Fact]
         public void BordersMissingFromInstalledFileAreAppendedByName()
         {
-            var black = Border("[Mat] Black", "black", "3300", " rotation=\"0\"");
+            // The installed black lacks enabled and is listed twice; it is still matched by name.
+            var black = Border("[Mat] Black", "black", "3300", " rotation=\"0\"").Replace("<enabled>true</enabled>", "");
             var gold = Border("[Mat] Gold", "gold", "3300", " rotation=\"0\"");
             var white = Border("[Border] White", "white", "3200", "");
-            var installed = Write(Path.Combine(HotFolder + "Borders", "Y2020", "borders.xml"), "<borders size=\"8.5x11\">" + black + "</borders>");
+            var installed = Write(Path.Combine(HotFolder + "Borders", "Y2020", "borders.xml"), "<borders size=\"8.5x11\">" + black + black + "</borders>");
             Write(Path.Combine(Staging + "Borders", "Y2020", "borders.xml"),
                 "<borders size=\"8.5x11\">" + Border("[Mat] Black", "other", "1", "") + gold + white + "</borders>");
             Write(Path.Combine(Staging + "Borders", "Y2020", "8.5x11", "Gold_H.png"), "image");
@@ -108,7 +109,7 @@ namespace HFPMerger.Tests
 
             var doc = new XmlDocument();
             doc.Load(installed);
-            Assert.Equal(new[] { black, gold, white }, doc.SelectNodes("/borders/border").Cast<XmlNode>().Select(n => n.OuterXml));
+            Assert.Equal(new[] { black, black, gold, white }, doc.SelectNodes("/borders/border").Cast<XmlNode>().Select(n => n.OuterXml));
             Assert.Equal("image", File.ReadAllText(Path.Combine(HotFolder + "Borders", "Y2020", "8.5x11", "Gold_H.png")));
             var log = Log();
             Assert.Contains("[Mat] Gold not found in " + installed + ", adding to " + installed, log);
